@@ -1,4 +1,4 @@
-// The host's part: the game and BepInEx, as far as the plug-in needs them.
+// Plays the game and BepInEx, as far as the plug-in needs them.
 using System;
 using GuntankCommando;
 using RoR2;
@@ -6,7 +6,7 @@ using UnityEngine;
 
 public static class Game
 {
-    // Commando as the game loads it: a model with one default skin and rendererCount renderers
+    // Commando: a model with one default skin and rendererCount renderers
     public static GameObject CommandoBody(int rendererCount)
     {
         var body = new GameObject("CommandoBody");
@@ -24,14 +24,13 @@ public static class Game
 
     public static void Main()
     {
-        var commando = CommandoBody(7);
-        BodyCatalog.SetBodyPrefabs([new GameObject("HuntressBody"), commando]);
+        BodyCatalog.SetBodyPrefabs([new GameObject("HuntressBody"), CommandoBody(7)]);
         new GameObject("BepInEx_Manager").AddComponent<GuntankCommandoPlugin>();
         BodyCatalog.availability.MakeAvailable();
         var language = new Language();
         language.LoadStrings();
 
-        foreach (var skin in commando.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>().skins)
+        foreach (var skin in BodyCatalog.skins[1])
         {
             Console.WriteLine($"{skin.name}: {language.GetLocalizedStringByToken(skin.nameToken)}");
             foreach (var info in skin.rendererInfos ?? [])
@@ -40,7 +39,7 @@ public static class Game
             }
             foreach (var replacement in skin.meshReplacements ?? [])
             {
-                Console.WriteLine($"  {replacement.renderer.name} mesh: {(replacement.mesh ? replacement.mesh.name : "none")}");
+                Console.WriteLine($"  {replacement.renderer.name} mesh: {replacement.mesh?.name ?? "none"}");
             }
         }
     }

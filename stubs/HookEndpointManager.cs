@@ -25,7 +25,13 @@ namespace MonoMod.RuntimeDetour.HookGen
             methodHooks.Add(hookDelegate);
         }
 
-        public static void Remove(MethodBase method, Delegate hookDelegate) => hooks[method].Remove(hookDelegate);
+        public static void Remove(MethodBase method, Delegate hookDelegate)
+        {
+            if (hooks.TryGetValue(method, out var methodHooks))
+            {
+                methodHooks.Remove(hookDelegate);
+            }
+        }
 
         private static bool Prefix(MethodBase __originalMethod, object __instance)
         {
