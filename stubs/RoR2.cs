@@ -25,8 +25,9 @@ namespace RoR2
         public void MakeAvailable()
         {
             available = true;
-            onAvailable?.Invoke();
+            var callbacks = onAvailable;
             onAvailable = null;
+            callbacks?.Invoke();
         }
     }
 
